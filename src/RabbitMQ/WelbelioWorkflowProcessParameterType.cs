@@ -1,0 +1,9 @@
+namespace ZalveNo.RabbitMQ
+{
+    /// <summary>
+    /// Typ parametru przetwarzania
+    /// </summary>
+    public enum WelbelioWorkflowProcessParameterType
+    {
+    }
+}
