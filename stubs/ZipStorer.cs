@@ -18,7 +18,10 @@ namespace System.IO.Compression
         {
             internal ZipArchiveEntry _entry;
 
-            public string FilenameInZip;
+            public string FilenameInZip
+            {
+                get { return _entry.FullName; }
+            }
         }
 
         public static ZipStorer Open(string filename, FileAccess access)
@@ -35,7 +38,7 @@ namespace System.IO.Compression
             var entries = new List<ZipFileEntry>();
             foreach (var entry in _archive.Entries)
             {
-                entries.Add(new ZipFileEntry { _entry = entry, FilenameInZip = entry.FullName });
+                entries.Add(new ZipFileEntry { _entry = entry });
             }
             return entries;
         }

@@ -42,7 +42,7 @@ namespace ZalveNo.Tests
             AppFile(PowerKeeper2 + "_b.exe_update_old", "backup");
             var archive = Archive("docs/", null, "docs/readme.txt", "hello", PowerKeeper2 + ".exe", "new");
 
-            var message = Run(ConfigName("update"), "update", "UNUSED", archive, exe, "", "0");
+            var message = Run("update", "UNUSED", archive, exe, "", "0");
 
             Assert.Equal("hello", File.ReadAllText(Path.Combine(_appFolder, "docs", "readme.txt")));
             Assert.Equal("new", File.ReadAllText(exe));
@@ -61,7 +61,7 @@ namespace ZalveNo.Tests
             var app = AppFile("app.exe", String.Format("#!/bin/sh\necho \"$@\" > {0}.tmp && mv {0}.tmp {0}\n", output));
             Process.Start("chmod", "+x " + app).WaitForExit();
 
-            Run(ConfigName("restart"), "restart", "UNUSED", Archive(), app, "one two");
+            Run("restart", "UNUSED", Archive(), app, "one two");
 
             for (var i = 0; i < 100 && !File.Exists(output); i++)
             {
@@ -89,7 +89,7 @@ namespace ZalveNo.Tests
             AppFile("app.exe_update_old", "old");
             var exe = Path.Combine(_appFolder, "app.exe");
 
-            Run(ConfigName("restore"), "restore", "UNUSED", Archive(), exe, "", "0");
+            Run("restore", "UNUSED", Archive(), exe, "", "0");
 
             Assert.Equal("old", File.ReadAllText(exe));
         }
@@ -101,7 +101,7 @@ namespace ZalveNo.Tests
             {
                 try
                 {
-                    Run(ConfigName("wait"), "wait", "UNUSED", Archive(), AppFile("app.exe", "app"), "", "0",
+                    Run("wait", "UNUSED", Archive(), AppFile("app.exe", "app"), "", "0",
                         "sleep", sleeper.Id.ToString());
                 }
                 finally
@@ -148,9 +148,12 @@ namespace ZalveNo.Tests
             return File.ReadAllText(Path.Combine(_folder, "ZalveNo.log"));
         }
 
-        private static Func<JObject, bool> ConfigName(string name)
+        /// <summary>
+        /// Runs the updater and returns the message that carries its config name (argument 0).
+        /// </summary>
+        private JObject Run(params string[] args)
         {
-            return message => (string)message["DataBaseConfigurationName"] == name;
+            return Run(message => (string)message["DataBaseConfigurationName"] == args[0], args);
         }
 
         private void AssertError(string errorMessage, params string[] args)
