@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using ZalveNo.RabbitMQ;
@@ -427,6 +428,12 @@ namespace ZalveNo
                 Args_DataBaseConfigurationName,
                 null);
             }
+            catch (Exception exRabbit)
+            {
+                // Called from catch blocks: a failed report is only logged, so the error it
+                // carries, the restore and the log file are not lost.
+                _logBuilder.AppendLine(exRabbit.ToString());
+            }
             finally
             {
                 if (rabbit != null)
@@ -529,7 +536,9 @@ namespace ZalveNo
         /// </summary>
         private static void ReplaceFile(string path, string fileName)
         {
-            var aa = Directory.GetFiles(path, String.Format("{0}_*.exe", fileName));
+            // On Windows "*.exe" also matches the "name_*.exe_update_old" backups; they are left alone.
+            var aa = Directory.GetFiles(path, String.Format("{0}_*.exe", fileName))
+                .Where(f => f.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)).ToArray();
             foreach (var item in aa)
             {
                 _logBuilder.AppendLine(String.Format("BackgroundWorker replace files with _ before copy {0}", String.Format(@"{0}\{1}.exe", path, fileName)));

@@ -18,6 +18,14 @@ namespace ZalveNo.Tests
         }
 
         [Fact]
+        public void CopiedResponseKeepsRestartFlag()
+        {
+            var response = new WelbelioWorkflowTaskResponse() { ResponseSystemErrorIsRestartingProcess = false };
+
+            Assert.False(new WelbelioWorkflowTaskResponse(response).ResponseSystemErrorIsRestartingProcess);
+        }
+
+        [Fact]
         public void ValueBooleanIsTrueOnlyForOne()
         {
             Assert.True(new WelbelioWorkflowProcessParameter() { ValueInteger = 1 }.ValueBoolean);

@@ -84,6 +84,21 @@ namespace ZalveNo.Tests
         }
 
         [Fact]
+        public void FailuresAreLoggedAndOldFileRestoredWhenBrokerIsUnreachable()
+        {
+            var updater = CopyWithUnreachableBroker();
+            AppFile("app.exe_update_old", "old");
+            var exe = Path.Combine(_appFolder, "app.exe");
+
+            Start(updater, "outside", "UNUSED", Archive("../outside.txt", "x"), exe, "", "0");
+            Assert.Contains("Plik ../outside.txt z archiwum leży poza folderem docelowym.", Log());
+            Assert.Equal("old", File.ReadAllText(exe));
+
+            Start(updater, "few", "arguments");
+            Assert.Contains("Nieprawidłowa liczba argumentów na wejściu", Log());
+        }
+
+        [Fact]
         public void RestoresUpdateOldWhenExecutableIsMissing()
         {
             AppFile("app.exe_update_old", "old");
@@ -143,6 +158,24 @@ namespace ZalveNo.Tests
             return path;
         }
 
+        /// <summary>
+        /// Copies ZalveNo.exe and its libraries into the test's folder, configured with a broker
+        /// host name that does not resolve.
+        /// </summary>
+        private string CopyWithUnreachableBroker()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(_folder, "bin")).FullName;
+            foreach (var file in Directory.GetFiles(AppDomain.CurrentDomain.BaseDirectory))
+            {
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            }
+            var exe = Path.Combine(folder, "ZalveNo.exe");
+            var configuration = ConfigurationManager.OpenExeConfiguration(exe);
+            configuration.AppSettings.Settings["HostName"].Value = "unreachable.invalid";
+            configuration.Save();
+            return exe;
+        }
+
         private string Log()
         {
             return File.ReadAllText(Path.Combine(_folder, "ZalveNo.log"));
@@ -183,14 +216,7 @@ namespace ZalveNo.Tests
                 var queue = channel.QueueDeclare().QueueName;
                 channel.QueueBind(queue, settings["Exchange"].Value, settings["RoutingKey"].Value);
 
-                var arguments = String.Join(" ", new[] { exe }.Concat(args).Select(a => "\"" + a + "\""));
-                var info = new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = _folder };
-                info.EnvironmentVariables["MONO_IOMAP"] = "all";
-                using (var process = Process.Start(info))
-                {
-                    output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                }
+                output = Start(exe, args);
 
                 BasicGetResult result;
                 while ((result = channel.BasicGet(queue, true)) != null)
@@ -203,6 +229,22 @@ namespace ZalveNo.Tests
                 }
             }
             throw new XunitException("No message of this run reached the queue. ZalveNo.exe printed:\n" + output);
+        }
+
+        /// <summary>
+        /// Runs the updater under Mono in the test's folder to its end and returns what it printed.
+        /// </summary>
+        private string Start(string exe, params string[] args)
+        {
+            var arguments = String.Join(" ", new[] { exe }.Concat(args).Select(a => "\"" + a + "\""));
+            var info = new ProcessStartInfo("mono", arguments) { UseShellExecute = false, RedirectStandardOutput = true, WorkingDirectory = _folder };
+            info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            using (var process = Process.Start(info))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
         }
     }
 }

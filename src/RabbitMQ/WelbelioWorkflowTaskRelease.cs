@@ -33,7 +33,7 @@ namespace ZalveNo.RabbitMQ
             {
                 // With no error message the text alone becomes the message, with no leading
                 // separator.
-                if (ReleaseErrorMessage == null)
+                if (String.IsNullOrEmpty(ReleaseErrorMessage))
                 {
                     ReleaseErrorMessage = "RT: " + welbelioWorkflowTaskResponse.ResponseText;
                 }

@@ -8,7 +8,7 @@ namespace ZalveNo.RabbitMQ
     public class WelbelioWorkflowTaskResponse : WelbelioWorkflowTaskBase
     {
         /// <summary>
-        /// Public field defaulting to true; the copy constructor below does not carry it over.
+        /// Public field defaulting to true; the copy constructor below carries it over.
         /// </summary>
         public bool ResponseSystemErrorIsRestartingProcess = true;
 
@@ -38,6 +38,7 @@ namespace ZalveNo.RabbitMQ
             ResponseText = taskResponse.ResponseText;
             ResponseData = taskResponse.ResponseData;
             ResponseSystemError = taskResponse.ResponseSystemError;
+            ResponseSystemErrorIsRestartingProcess = taskResponse.ResponseSystemErrorIsRestartingProcess;
             ResponseErrorMessage = taskResponse.ResponseErrorMessage;
             ResponseErrorStacktrace = taskResponse.ResponseErrorStacktrace;
             ResponseUserActionRequired = taskResponse.ResponseUserActionRequired;
