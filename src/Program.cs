@@ -26,13 +26,13 @@ namespace ZalveNo
         /// running.
         /// </summary>
         private const int TimeoutWaitForProcessInMilisecond = 15000;
-        private static int ArgsIndex_0 = 0;
-        private static int ArgsIndex_2 = 2;
-        private static int ArgsIndex_3 = 3;
-        private static int ArgsIndex_4 = 4;
-        private static int ArgsIndex_5 = 5;
-        private static int ArgsIndex_6 = 6;
-        private static int ArgsIndex_7 = 7;
+        private static int ArgsIndex_DataBaseConfigurationName = 0;
+        private static int ArgsIndex_Archive = 2;
+        private static int ArgsIndex_Application = 3;
+        private static int ArgsIndex_ApplicationArguments = 4;
+        private static int ArgsIndex_Restart = 5;
+        private static int ArgsIndex_ProcessName = 6;
+        private static int ArgsIndex_ProcessId = 7;
         /// <summary>
         /// Four arguments are required, but indexes 4 to 7 are optional and are checked against
         /// args.Length before use.
@@ -83,7 +83,7 @@ namespace ZalveNo
                 // writing the log.
                 if (args.Length >= ArgsMinCount)
                 {
-                    Args_DataBaseConfigurationName = args[ArgsIndex_0];
+                    Args_DataBaseConfigurationName = args[ArgsIndex_DataBaseConfigurationName];
 
                     // Cleared only in RunWorkerCompleted; the polling loop below keeps Main alive
                     // until then, because a console process would otherwise exit mid-update.
@@ -105,7 +105,7 @@ namespace ZalveNo
                             {
                                 // The comparison is ordinal and case-sensitive, so args[3] must
                                 // match the module path character for character.
-                                if (item.MainModule.FileName.Equals(args[ArgsIndex_3]))
+                                if (item.MainModule.FileName.Equals(args[ArgsIndex_Application]))
                                 {
                                     _logBuilder.AppendLine("Waiting for application process to Exit...");
                                     _backgroundWorker.ReportProgress(0, "Waiting for application to Exit...");
@@ -122,14 +122,14 @@ namespace ZalveNo
                         #region test for Aplication
                         // Optional args[7] is a process id to wait for, and "0" disables it; a
                         // non-numeric value aborts the update.
-                        if (args.Length > ArgsIndex_7
-                            && args[ArgsIndex_7] != "0")
+                        if (args.Length > ArgsIndex_ProcessId
+                            && args[ArgsIndex_ProcessId] != "0")
                         {
 
                             var KeyValue = 0;
-                            if (!int.TryParse(args[ArgsIndex_7], out KeyValue))
+                            if (!int.TryParse(args[ArgsIndex_ProcessId], out KeyValue))
                                 throw new Exception(String.Format("Argument nr {0} o wartości {1} musi być liczbą.",
-                                    ArgsIndex_7, args[ArgsIndex_7]));
+                                    ArgsIndex_ProcessId, args[ArgsIndex_ProcessId]));
 
                             Process process = null;
                             try
@@ -148,7 +148,7 @@ namespace ZalveNo
 
                                 // args[6] is the expected process name without extension; it
                                 // guards against the id having been reused by another process.
-                                if (process.ProcessName.Equals(args[ArgsIndex_6]))
+                                if (process.ProcessName.Equals(args[ArgsIndex_ProcessName]))
                                 {
                                     _logBuilder.AppendLine("Waiting for application process to Exit...");
                                     _backgroundWorker.ReportProgress(0, "Waiting for application to Exit...");
@@ -162,10 +162,10 @@ namespace ZalveNo
                         WorkDate = DateTime.Now;
                         _logBuilder.AppendLine("BackgroundWorker started successfully.");
 
-                        var path = Path.GetDirectoryName(args[ArgsIndex_3]);
+                        var path = Path.GetDirectoryName(args[ArgsIndex_Application]);
                         // For example "WelbelioWorkflowPowerKeeper2_abc.exe" becomes
                         // "WelbelioWorkflowPowerKeeper2".
-                        var fileName = getBaseFileName(Path.GetFileName(args[ArgsIndex_3]));
+                        var fileName = getBaseFileName(Path.GetFileName(args[ArgsIndex_Application]));
 
                         bool replaceFile = false;
 
@@ -187,7 +187,7 @@ namespace ZalveNo
 
 
 
-                        var zip = ZipStorer.Open(args[ArgsIndex_2], FileAccess.Read);
+                        var zip = ZipStorer.Open(args[ArgsIndex_Archive], FileAccess.Read);
                         var dir = zip.ReadCentralDir();
                         _logBuilder.AppendLine(String.Format("Found total of {0} files and folders inside the zip file.", dir.Count));
 
@@ -250,30 +250,30 @@ namespace ZalveNo
                                         {
                                             // Restart unless args[5] is "0"; when args[5] is
                                             // absent the application is restarted.
-                                            if (args.Length <= ArgsIndex_5
-                                                || (args.Length > ArgsIndex_5
-                                                && args[ArgsIndex_5] != "0"))
+                                            if (args.Length <= ArgsIndex_Restart
+                                                || (args.Length > ArgsIndex_Restart
+                                                && args[ArgsIndex_Restart] != "0"))
                                             {
-                                                var p = new ProcessStartInfo(args[ArgsIndex_3]);
+                                                var p = new ProcessStartInfo(args[ArgsIndex_Application]);
                                                 // Any fifth argument makes args[4] the command line
                                                 // passed to the restarted application.
                                                 if (args.Length > ArgsMinCount)
                                                 {
-                                                    p.Arguments = args[ArgsIndex_4];
+                                                    p.Arguments = args[ArgsIndex_ApplicationArguments];
                                                 }
 
 
                                                 _logBuilder.AppendLine();
                                                 _logBuilder.AppendLine("Starting process");
 
-                                                _logBuilder.AppendLine(args[ArgsIndex_3]);
+                                                _logBuilder.AppendLine(args[ArgsIndex_Application]);
 
                                                 Process.Start(p);
                                             }
 
                                             // Also runs when the restart was skipped through
                                             // args[5].
-                                            LogToRabbit_SuccessfullyLaunchedTheUpdatedApplication(FileVersionInfo.GetVersionInfo(args[ArgsIndex_3]).ProductVersion);
+                                            LogToRabbit_SuccessfullyLaunchedTheUpdatedApplication(FileVersionInfo.GetVersionInfo(args[ArgsIndex_Application]).ProductVersion);
                                             _logBuilder.AppendLine("Successfully launched the updated application.");
                                         }
                                         catch (Win32Exception ex)
@@ -344,7 +344,7 @@ namespace ZalveNo
                 {
                     // Runs for every outcome; with no arguments args[3] throws and the error is
                     // only logged.
-                    RestorOldFileIfNewOneIsMissing(args[ArgsIndex_3]);
+                    RestorOldFileIfNewOneIsMissing(args[ArgsIndex_Application]);
                 }
                 catch (Exception exr)
                 {
