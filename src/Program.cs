@@ -88,12 +88,12 @@ namespace ZalveNo
                     // Cleared only in RunWorkerCompleted; the polling loop below keeps Main alive
                     // until then, because a console process would otherwise exit mid-update.
                     var working = true;
-                    var _backgroundWorker = new BackgroundWorker()
+                    var backgroundWorker = new BackgroundWorker()
                     {
                         WorkerReportsProgress = true,
                         WorkerSupportsCancellation = true,
                     };
-                    _backgroundWorker.DoWork += (o, eventArgs) =>
+                    backgroundWorker.DoWork += (o, eventArgs) =>
                     {
 
                         #region Waiting for application to Exit
@@ -108,7 +108,7 @@ namespace ZalveNo
                                 if (item.MainModule.FileName.Equals(args[ArgsIndex_Application]))
                                 {
                                     _logBuilder.AppendLine("Waiting for application process to Exit...");
-                                    _backgroundWorker.ReportProgress(0, "Waiting for application to Exit...");
+                                    backgroundWorker.ReportProgress(0, "Waiting for application to Exit...");
                                     item.WaitForExit(TimeoutWaitForProcessInMilisecond);
                                 }
                             }
@@ -126,8 +126,8 @@ namespace ZalveNo
                             && args[ArgsIndex_ProcessId] != "0")
                         {
 
-                            var KeyValue = 0;
-                            if (!int.TryParse(args[ArgsIndex_ProcessId], out KeyValue))
+                            var processId = 0;
+                            if (!int.TryParse(args[ArgsIndex_ProcessId], out processId))
                                 throw new Exception(String.Format("Argument nr {0} o wartości {1} musi być liczbą.",
                                     ArgsIndex_ProcessId, args[ArgsIndex_ProcessId]));
 
@@ -136,7 +136,7 @@ namespace ZalveNo
                             {
                                 // GetProcessById throws ArgumentException when no such process
                                 // exists, meaning it has already exited.
-                                process = Process.GetProcessById(KeyValue);
+                                process = Process.GetProcessById(processId);
                             }
                             catch (ArgumentException)
                             {
@@ -151,7 +151,7 @@ namespace ZalveNo
                                 if (process.ProcessName.Equals(args[ArgsIndex_ProcessName]))
                                 {
                                     _logBuilder.AppendLine("Waiting for application process to Exit...");
-                                    _backgroundWorker.ReportProgress(0, "Waiting for application to Exit...");
+                                    backgroundWorker.ReportProgress(0, "Waiting for application to Exit...");
                                     process.WaitForExit(TimeoutWaitForProcessInMilisecond);
                                 }
                             }
@@ -195,7 +195,7 @@ namespace ZalveNo
                         {
                             // Cancellation is checked between entries, so files already extracted
                             // stay in place.
-                            if (_backgroundWorker.CancellationPending == true)
+                            if (backgroundWorker.CancellationPending == true)
                             {
                                 eventArgs.Cancel = true;
                                 zip.Close();
@@ -210,7 +210,7 @@ namespace ZalveNo
                             // Integer percentage after each entry: for 3 entries this gives 33,
                             // 66, 100.
                             var perc = (i + 1) * 100 / dir.Count;
-                            _backgroundWorker.ReportProgress(perc, message);
+                            backgroundWorker.ReportProgress(perc, message);
                             _logBuilder.AppendLine(String.Format("{0} [{1}%]", message, perc));
                         }
 
@@ -225,11 +225,11 @@ namespace ZalveNo
                             _logBuilder.AppendLine("BackgroundWorker replace files with _ replace files ok.");
                         }
                     };
-                    _backgroundWorker.ProgressChanged += (o, eventArgs) =>
+                    backgroundWorker.ProgressChanged += (o, eventArgs) =>
                     {
                         System.Console.WriteLine("Progress {0}", eventArgs.ProgressPercentage);
                     };
-                    _backgroundWorker.RunWorkerCompleted += (o, eventArgs) =>
+                    backgroundWorker.RunWorkerCompleted += (o, eventArgs) =>
                         {
                             try
                             {
@@ -317,7 +317,7 @@ namespace ZalveNo
 
 
                         };
-                    _backgroundWorker.RunWorkerAsync();
+                    backgroundWorker.RunWorkerAsync();
 
                     while (working)
                     {
@@ -446,7 +446,7 @@ namespace ZalveNo
         private static void RestorOldFileIfNewOneIsMissing(string shouldExist)
         {
             // A previous executable is expected beside the new one with the "_update_old" suffix.
-            var oldProcessName = shouldExist + "_update_old";
+            var oldFileName = shouldExist + "_update_old";
 
             if (File.Exists(shouldExist))
             {
@@ -455,14 +455,14 @@ namespace ZalveNo
             }
 
 
-            if (!File.Exists(shouldExist) && File.Exists(oldProcessName))
+            if (!File.Exists(shouldExist) && File.Exists(oldFileName))
             {
                 _logBuilder.AppendLine();
                 _logBuilder.AppendLine("Restoring old file...");
-                _logBuilder.AppendLine(oldProcessName + " -> " + shouldExist);
+                _logBuilder.AppendLine(oldFileName + " -> " + shouldExist);
                 // File.Move renames the backup back only when the new executable is absent, so a
                 // present file is never overwritten.
-                File.Move(oldProcessName, shouldExist);
+                File.Move(oldFileName, shouldExist);
             }
         }
 
@@ -498,8 +498,8 @@ namespace ZalveNo
         {
             if (fileName.Contains("_") && fileName.EndsWith(".exe"))
             {
-                var aa = fileName.Substring(fileName.IndexOf('_'));
-                return fileName.Replace(aa, "");
+                var suffix = fileName.Substring(fileName.IndexOf('_'));
+                return fileName.Replace(suffix, "");
             }
             else
             {
@@ -510,7 +510,7 @@ namespace ZalveNo
         /// <summary>
         /// Throws IOException when another process holds the file; returns nothing otherwise.
         /// </summary>
-        private static void IsFileLocked(string fileName)
+        private static void ThrowIfFileLocked(string fileName)
         {
             System.IO.FileInfo fi = new FileInfo(fileName);
             using (FileStream str = fi.Open(
@@ -522,10 +522,10 @@ namespace ZalveNo
 
         private static void CheckFile(string path, string fileName)
         {
-            var aa = Directory.GetFiles(path, String.Format("{0}_*.exe", fileName));
-            foreach (var item in aa)
+            var copies = Directory.GetFiles(path, String.Format("{0}_*.exe", fileName));
+            foreach (var item in copies)
             {
-                IsFileLocked(item);
+                ThrowIfFileLocked(item);
 
             }
         }
@@ -537,9 +537,9 @@ namespace ZalveNo
         private static void ReplaceFile(string path, string fileName)
         {
             // On Windows "*.exe" also matches the "name_*.exe_update_old" backups; they are left alone.
-            var aa = Directory.GetFiles(path, String.Format("{0}_*.exe", fileName))
+            var copies = Directory.GetFiles(path, String.Format("{0}_*.exe", fileName))
                 .Where(f => f.EndsWith(".exe", StringComparison.OrdinalIgnoreCase)).ToArray();
-            foreach (var item in aa)
+            foreach (var item in copies)
             {
                 _logBuilder.AppendLine(String.Format("BackgroundWorker replace files with _ before copy {0}", String.Format(@"{0}\{1}.exe", path, fileName)));
                 // Builds the source path with a backslash, so it assumes Windows separators.
@@ -548,8 +548,8 @@ namespace ZalveNo
 
             }
 
-            var bb = Directory.GetFiles(path, String.Format("{0}_*.exe_update_old", fileName));
-            foreach (var item in bb)
+            var backups = Directory.GetFiles(path, String.Format("{0}_*.exe_update_old", fileName));
+            foreach (var item in backups)
             {
                 _logBuilder.AppendLine(String.Format("BackgroundWorker replace files with _ before copy {0}", String.Format(@"{0}\{1}.exe", path, fileName)));
                 File.Copy(String.Format(@"{0}\{1}.exe", path, fileName), item.Replace(".exe_update_old", ".exe"), true);
