@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text;
 using ZalveNo.RabbitMQ;
 
@@ -195,7 +194,7 @@ namespace ZalveNo
                         {
                             // Cancellation is checked between entries, so files already extracted
                             // stay in place.
-                            if (backgroundWorker.CancellationPending == true)
+                            if (backgroundWorker.CancellationPending)
                             {
                                 eventArgs.Cancel = true;
                                 zip.Close();
