@@ -26,8 +26,7 @@ namespace ZalveNo.RabbitMQ
         }
 
         /// <summary>
-        /// Copies another response field by field; ResponseData is assigned twice, with the same
-        /// value both times.
+        /// Copies another response field by field.
         /// </summary>
         public WelbelioWorkflowTaskResponse(WelbelioWorkflowTaskResponse taskResponse)
         {
@@ -47,7 +46,6 @@ namespace ZalveNo.RabbitMQ
             ReleaseCount = taskResponse.ReleaseCount;
 
             ProcessScheduleDate = taskResponse.ProcessScheduleDate;
-            ResponseData = taskResponse.ResponseData;
             ResponseDate = taskResponse.ResponseDate;
         }
 
